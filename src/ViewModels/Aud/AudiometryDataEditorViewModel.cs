@@ -9,14 +9,12 @@ using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Enums;
 using Common.Localization.Properties;
 using Common.SuiteTools;
-using Common.SuiteTools.Enums;
-using Dgs.MvvmTools.Collections;
-using Dgs.MvvmTools.Collections.Interfaces;
-using Dgs.MvvmTools.Commands;
-using Dgs.MvvmTools.Extensions;
-using Dgs.MvvmTools.Helpers.Implementations;
-using Dgs.MvvmTools.Services;
-using Dgs.MvvmTools.Services.Interfaces;
+using Seldavex.MvvmTools.Collections;
+using Seldavex.MvvmTools.Collections.Interfaces;
+using Seldavex.MvvmTools.Commands;
+using Seldavex.MvvmTools.Helpers.Implementations;
+using Seldavex.MvvmTools.Services;
+using Seldavex.MvvmTools.Services.Interfaces;
 using Modules.BaseModule.Views.Aud;
 
 namespace Modules.BaseModule.ViewModels.Aud
@@ -59,7 +57,7 @@ namespace Modules.BaseModule.ViewModels.Aud
             // the data set adds or removes its editor through this collection.
             m_curveEditorViewModels = new ConverterObservableCollection<AudiometryCurveData, AudiometryCurveDataEditorViewModel>(source, curve => new AudiometryCurveDataEditorViewModel(curve));
 
-            m_transducerManager = DgsServiceProvider.Resolve<IAudCore>().TransducerManager;
+            m_transducerManager = SeldavexServiceProvider.Resolve<IAudCore>().TransducerManager;
             m_selectedTransducer = m_transducerManager.Transducers.FirstOrDefault();
 
             AddCurveCommand = new ManualCommand(AddCurve, OnCanExecute);
@@ -80,7 +78,7 @@ namespace Modules.BaseModule.ViewModels.Aud
             var existingData = m_audiometryDataSet.FirstOrDefault(n => n.Earside == curveData.Earside.Opposite() && n.ThresholdType == curveData.ThresholdType && n.TransducerData?.Transducer == curveData.TransducerData?.Transducer);
             if (existingData != null)
             {
-                var dialogService = DgsServiceProvider.Resolve<IDialogHelper>();
+                var dialogService = SeldavexServiceProvider.Resolve<IDialogHelper>();
                 var result = SuiteProps.QuestionMessageBox(Resources.DataAlreadyExists);
 
                 // The existing curve is replaced only after confirmation, so the opposite ear
