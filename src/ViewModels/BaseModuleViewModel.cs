@@ -316,9 +316,8 @@ namespace Modules.BaseModule.ViewModels
 				{
 					if (index >= m_visibleSetups.Count)
 						index = m_visibleSetups.Count - 1;
-					// Index 0 is never selected here, so when the hidden setup was first or the
-					// list is empty the selection is left as it is.
-					if (index > 0)
+					// An empty list leaves the selection as it is.
+					if (index >= 0)
 						SelectedSetup = m_visibleSetups[index];
 				}
 
@@ -824,7 +823,6 @@ namespace Modules.BaseModule.ViewModels
 			{
 				if (m_isActive)
 					return;
-				m_isActive = true;
 				// Visibility is recomputed on every activation because allowed features may have
 				// changed while inactive.
 				if (m_shownTestSettings != null)
@@ -849,9 +847,9 @@ namespace Modules.BaseModule.ViewModels
 						SelectedTest = m_tests.FirstOrDefault(t => t.IsShown);
 				}
 
-				// The test is activated here because the setter above skips activation while
-				// m_isActive was false at selection time only if it ran before the flag was set;
-				// here the flag is already set, so a test selected just above is activated twice.
+				// The flag is set only now, so the setter above does not activate a test it selects;
+				// the selected test is activated here, once.
+				m_isActive = true;
 				if (m_selectedTest != null)
 				{
 					m_selectedTest.Activate(true);

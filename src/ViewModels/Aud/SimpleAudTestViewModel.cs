@@ -394,7 +394,7 @@ namespace Modules.BaseModule.ViewModels.Aud
         {
             int deleteFrequncy = RoundFrequency(point.X);
             int deleteLevel = RoundLevel(point.Y);
-            AudiometryCurveData currentCurveData = GetCurrentAudiometryCurve(earside);
+            AudiometryCurveData currentCurveData = GetCurrentAudiometryCurve(earside == Earside.Both ? Earside : earside);
             AudiometryDataPoint dataPointToDelete = currentCurveData?.FirstOrDefault(n => n.Frequency == deleteFrequncy && n.Level == deleteLevel);
 
             if (dataPointToDelete != null)
