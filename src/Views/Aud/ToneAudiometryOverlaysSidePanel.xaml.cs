@@ -1,4 +1,7 @@
+using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
+using Modules.BaseModule.ViewModels.Aud;
 
 namespace Modules.BaseModule.Views.Aud
 {
@@ -22,6 +25,19 @@ namespace Modules.BaseModule.Views.Aud
         public ToneAudiometryOverlaysSidePanel()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Previews the session under the pointer on the audiograms.
+        /// </summary>
+        private void Session_OnMouseEnter(object sender, MouseEventArgs e)
+        {
+            ((sender as FrameworkElement)?.DataContext as AudiometrySessionOverlayViewModel)?.PreviewSession(true);
+        }
+
+        private void Session_OnMouseLeave(object sender, MouseEventArgs e)
+        {
+            ((sender as FrameworkElement)?.DataContext as AudiometrySessionOverlayViewModel)?.PreviewSession(false);
         }
     }
 }
