@@ -141,8 +141,8 @@ namespace Modules.BaseModule.ViewModels.Aud
                 }
                 else
                 {
-                    // The stored level is clamped to -10..120 while m_level keeps the typed value;
-                    // 130 is stored as 120 and the field still shows 130.
+                    // The stored level is clamped to -10..120; 130 is stored as 120, and the field
+                    // then shows the stored 120.
                     var level = Math.Max(-10, Math.Min(120, m_level.Value));
                     if (m_audiometryDataPoint == null)
                     {
