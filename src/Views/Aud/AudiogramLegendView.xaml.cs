@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Data;
 using Common.Interfaces.Enums;
 using Common.SelviTixUiElements.Module.ViewModels.Aud.Audiometry.Audiogram;
 
@@ -10,18 +9,12 @@ namespace Modules.BaseModule.Views.Aud
     public partial class AudiogramLegendView : UserControl
     {
         /// <summary>
-        /// Code-behind for the legend; the only logic moves keyboard focus into the comment popup
-        /// when it opens.
+        /// Code-behind for the legend: it lists the curve's symbol and moves keyboard focus into the
+        /// comment popup when it opens.
         /// </summary>
         public AudiogramLegendView()
         {
             InitializeComponent();
-            // The comment box edits the curve's comment; bound here so that the box's XAML line stays as it was.
-            CommentTextBox.SetBinding(TextBox.TextProperty, new Binding("CurveViewModel.AudiometryCurveData.Comment")
-            {
-                Mode = BindingMode.TwoWay,
-                UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
-            });
             DataContextChanged += OnDataContextChanged;
         }
 
