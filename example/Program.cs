@@ -1,7 +1,9 @@
 using System;
 using System.Windows;
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Common.Config.Suite;
+using Common.Config.TestSettings;
 using Common.Data.Aud.Audiometry;
 using Common.Data.Aud.Common;
 using Common.Data.Common;
@@ -14,6 +16,7 @@ using Common.Interfaces.ModuleInterface;
 using Common.SuiteTools;
 using Modules.BaseModule.ViewModels;
 using Modules.BaseModule.ViewModels.Aud;
+using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Helpers.Interfaces;
 using Seldavex.MvvmTools.Services;
 using SuiteHost;
@@ -66,13 +69,21 @@ namespace Example
             viewModel.Activate();
 
             var window = new Window { Title = "Audiometry", Content = viewModel.View, Width = 1280, Height = 800 };
-            window.PreviewKeyDown += (sender, e) => e.Handled = module.KeyboardHandler.HandlePreviewKeyDown(KeyName(e), e.IsRepeat);
-            window.PreviewKeyUp += (sender, e) => e.Handled = module.KeyboardHandler.HandlePreviewKeyUp(KeyName(e));
-            window.KeyDown += (sender, e) => e.Handled = module.KeyboardHandler.HandleKeyDown(KeyName(e), e.IsRepeat);
-            window.KeyUp += (sender, e) => e.Handled = module.KeyboardHandler.HandleKeyUp(KeyName(e));
+            window.PreviewKeyDown += (sender, e) => e.Handled = !IsTyping(e) && module.KeyboardHandler.HandlePreviewKeyDown(KeyName(e), e.IsRepeat);
+            window.PreviewKeyUp += (sender, e) => e.Handled = !IsTyping(e) && module.KeyboardHandler.HandlePreviewKeyUp(KeyName(e));
+            window.KeyDown += (sender, e) => e.Handled = !IsTyping(e) && module.KeyboardHandler.HandleKeyDown(KeyName(e), e.IsRepeat);
+            window.KeyUp += (sender, e) => e.Handled = !IsTyping(e) && module.KeyboardHandler.HandleKeyUp(KeyName(e));
+            // F2 opens the settings at the tab holding the general settings, as the suite does for a test's settings.
+            var generalSettings = moduleController.SettingsManager.GetSetting<GeneralSettings>();
+            window.InputBindings.Add(new KeyBinding(new ManualCommand(() => viewModel.ShowSetup(generalSettings)), Key.F2, ModifierKeys.None));
             window.Closing += (sender, e) => viewModel.Deactivate();
             application.Run(window);
         }
+
+        /// <summary>
+        /// Keys typed into a text box, such as a curve's comment, stay there.
+        /// </summary>
+        private static bool IsTyping(KeyEventArgs e) => e.OriginalSource is TextBoxBase;
 
         /// <summary>
         /// The key's name in lower case, as the key maps hold it ("escape", "f1", "l").
