@@ -1,15 +1,11 @@
 // Stand-in for the suite's interface library Common.Interfaces: enums, their extensions and the interfaces between the suite and its modules.
 using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Windows;
-using Common.Interfaces.Access;
-using Common.Interfaces.Core.Aud;
 using Common.Interfaces.Data;
 using Common.Interfaces.Enums;
 using Common.Interfaces.Hardware;
-using Common.Interfaces.ModuleInterface;
 using Common.Interfaces.Setup;
 using Seldavex.MvvmTools.Collections.Interfaces;
 
