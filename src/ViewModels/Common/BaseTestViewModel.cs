@@ -1,6 +1,6 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
-using System;
 using Common.Config.Suite;
 using Common.Interfaces;
 using Common.Interfaces.Data;
