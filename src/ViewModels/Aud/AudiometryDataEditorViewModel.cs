@@ -54,8 +54,9 @@ namespace Modules.BaseModule.ViewModels.Aud
                 source = audiometryDataSet;
             }
             // Each curve in the source gets one editor view model. Adding or removing a curve in
-            // the data set adds or removes its editor through this collection.
-            m_curveEditorViewModels = new ConverterObservableCollection<AudiometryCurveData, AudiometryCurveDataEditorViewModel>(source, curve => new AudiometryCurveDataEditorViewModel(curve));
+            // the data set adds or removes its editor through this collection. A new editor starts
+            // with the dialog's current high-frequencies value.
+            m_curveEditorViewModels = new ConverterObservableCollection<AudiometryCurveData, AudiometryCurveDataEditorViewModel>(source, curve => new AudiometryCurveDataEditorViewModel(curve) { ShowHighFrequencies = m_showHighFrequencies });
 
             m_transducerManager = SeldavexServiceProvider.Resolve<IAudCore>().TransducerManager;
             m_selectedTransducer = m_transducerManager.Transducers.FirstOrDefault();
@@ -99,6 +100,7 @@ namespace Modules.BaseModule.ViewModels.Aud
                 newDataSet.Earside = newDataSet.Earside.Opposite();
                 m_audiometryDataSet.Add(newDataSet);
             }
+            AddCurveCommand.Update();
         }
 
         private void DeleteCurve(AudiometryCurveData curveData)
@@ -113,6 +115,7 @@ namespace Modules.BaseModule.ViewModels.Aud
                 }
             }
             m_audiometryDataSet.Remove(curveData);
+            AddCurveCommand.Update();
         }
 
         private bool OnCanExecute()
@@ -152,8 +155,8 @@ namespace Modules.BaseModule.ViewModels.Aud
                     return;
                 }
                 m_showHighFrequencies = value;
-                // The flag is pushed only to editors that exist now. An editor created later
-                // starts with its own default, not this value.
+                // The flag is pushed to the editors that exist now; an editor created later starts
+                // with this value.
                 foreach (var curveEditorViewModel in m_curveEditorViewModels)
                 {
                     curveEditorViewModel.ShowHighFrequencies = m_showHighFrequencies;

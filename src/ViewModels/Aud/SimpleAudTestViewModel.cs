@@ -121,8 +121,8 @@ namespace Modules.BaseModule.ViewModels.Aud
             int algLevel = RoundLevel(point.Y);
             // With create left at true, this adds an empty curve to the data set the first time a
             // point is stored for that ear and curve type.
-            AudiometryCurveData currentCurve = GetCurrentAudiometryCurve(earside == Earside.Both ? Earside : earside);
-            if (currentCurve.IsReadOnly)
+            AudiometryCurveData currentCurve = GetCurrentAudiometryCurve(earside == Earside.Both ? Earside : earside, false);
+            if (currentCurve == null || currentCurve.IsReadOnly)
             {
                 return;
             }
@@ -305,10 +305,9 @@ namespace Modules.BaseModule.ViewModels.Aud
 
         #region  Graph Methods
         /// <summary>
-        /// Clamps to the -10..120 dB range and snaps to the nearest 5 dB step. Because i % 5 is an
-        /// integer, remainders 0-2 round down and 3-4 round up: 12 gives 10, 13 gives 15. A
-        /// negative value such as -7 has remainder -2 in C#, so it falls to the round-down branch
-        /// and gives -5.
+        /// Clamps to the -10..120 dB range and snaps to the nearest 5 dB step. Because the
+        /// remainder is an integer, remainders 0-2 round down and 3-4 round up: 12 gives 10, 13
+        /// gives 15. The remainder is taken as non-negative, so -8 gives -10 and -7 gives -5.
         /// </summary>
         internal int RoundLevel(double dblValue)
         {
@@ -324,13 +323,14 @@ namespace Modules.BaseModule.ViewModels.Aud
                 i = 120;
             }
 
-            if (i % 5 < 2.5)
+            int remainder = (i % 5 + 5) % 5;
+            if (remainder < 2.5)
             {
-                i -= i % 5;
+                i -= remainder;
             }
             else
             {
-                i = i - i % 5 + 5;
+                i = i - remainder + 5;
             }
 
             return i;
@@ -379,8 +379,8 @@ namespace Modules.BaseModule.ViewModels.Aud
         {
             int frequency = RoundFrequency(point.X);
             int algLevel = RoundLevel(point.Y);
-            AudiometryCurveData currentCurve = GetCurrentAudiometryCurve(earside == Earside.Both ? Earside : earside);
-            if (currentCurve.IsReadOnly)
+            AudiometryCurveData currentCurve = GetCurrentAudiometryCurve(earside == Earside.Both ? Earside : earside, false);
+            if (currentCurve == null || currentCurve.IsReadOnly)
             {
                 return false;
             }
