@@ -81,36 +81,50 @@ namespace SuiteHost
     }
 
     /// <summary>
-    /// One settings object per type, made on first use; Save writes them all as JSON under the user's local app data.
+    /// One settings object per type, on first use read from what an earlier run saved, or new; Save writes them all as
+    /// JSON under the user's local app data.
     /// </summary>
     public class SettingsManager : ISettingsManager
     {
+        private static readonly string s_folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "BaseModuleExample");
+        private static readonly string s_file = Path.Combine(s_folder, "settings.json");
         private readonly Dictionary<string, ISettings> m_settings = new Dictionary<string, ISettings>();
 
         public T GetSetting<T>() where T : class, ISettings, new()
         {
             if (!m_settings.TryGetValue(typeof(T).Name, out var settings))
             {
-                m_settings[typeof(T).Name] = settings = new T();
+                m_settings[typeof(T).Name] = settings = Load<T>() ?? new T();
             }
             return (T)settings;
         }
 
+        private static T Load<T>() where T : class
+        {
+            if (!File.Exists(s_file))
+            {
+                return null;
+            }
+            using (var document = JsonDocument.Parse(File.ReadAllText(s_file)))
+            {
+                return document.RootElement.TryGetProperty(typeof(T).Name, out var saved) ? saved.Deserialize<T>() : null;
+            }
+        }
+
         public void Save()
         {
-            var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "BaseModuleExample");
-            Directory.CreateDirectory(folder);
+            Directory.CreateDirectory(s_folder);
             var json = JsonSerializer.Serialize(m_settings.ToDictionary(pair => pair.Key, pair => (object)pair.Value), new JsonSerializerOptions { WriteIndented = true });
-            File.WriteAllText(Path.Combine(folder, "settings.json"), json);
+            File.WriteAllText(s_file, json);
         }
     }
 
     /// <summary>
-    /// The ear side the suite's tests share.
+    /// The ear side the suite's tests share; it starts at both ears, the ear side of the session the start creates.
     /// </summary>
     public class EarsideController : PropertyChangeHelper, IEarsideController
     {
-        private Earside m_earside;
+        private Earside m_earside = Earside.Both;
 
         public Earside Earside
         {

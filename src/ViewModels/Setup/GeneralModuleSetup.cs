@@ -9,7 +9,7 @@ using Seldavex.MvvmTools.Helpers.Implementations;
 namespace Modules.BaseModule.ViewModels.Setup
 {
     /// <summary>
-    /// The module's own setup, one tab: which tests are shown and the general settings.
+    /// The module's own setup, one tab: the general settings.
     /// </summary>
     public class GeneralModuleSetup : PropertyChangeHelper, ISetup, ISetupTab
     {
@@ -19,13 +19,10 @@ namespace Modules.BaseModule.ViewModels.Setup
         public GeneralModuleSetup(ShownTestSettings shownTestSettings, BaseModuleViewModel moduleViewModel)
         {
             m_shownTestSettings = shownTestSettings;
-            ModuleViewModel = moduleViewModel;
             GeneralSettings = moduleViewModel.ModuleController.SettingsManager.GetSetting<GeneralSettings>();
             SetupTabs = new List<ISetupTab> { this };
             m_selectedSetupTab = this;
         }
-
-        public BaseModuleViewModel ModuleViewModel { get; }
 
         public GeneralSettings GeneralSettings { get; }
 
