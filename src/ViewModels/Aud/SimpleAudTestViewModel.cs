@@ -121,8 +121,8 @@ namespace Modules.BaseModule.ViewModels.Aud
             int algLevel = RoundLevel(point.Y);
             // With create left at true, this adds an empty curve to the data set the first time a
             // point is stored for that ear and curve type.
-            AudiometryCurveData currentCurve = GetCurrentAudiometryCurve(earside == Earside.Both ? Earside : earside, false);
-            if (currentCurve == null || currentCurve.IsReadOnly)
+            AudiometryCurveData currentCurve = GetCurrentAudiometryCurve(earside == Earside.Both ? Earside : earside);
+            if (currentCurve.IsReadOnly)
             {
                 return;
             }
