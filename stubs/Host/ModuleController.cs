@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -89,26 +90,15 @@ namespace SuiteHost
         private static readonly string s_folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "BaseModuleExample");
         private static readonly string s_file = Path.Combine(s_folder, "settings.json");
         private readonly Dictionary<string, ISettings> m_settings = new Dictionary<string, ISettings>();
+        private readonly JsonObject m_saved = File.Exists(s_file) ? JsonNode.Parse(File.ReadAllText(s_file)).AsObject() : new JsonObject();
 
         public T GetSetting<T>() where T : class, ISettings, new()
         {
             if (!m_settings.TryGetValue(typeof(T).Name, out var settings))
             {
-                m_settings[typeof(T).Name] = settings = Load<T>() ?? new T();
+                m_settings[typeof(T).Name] = settings = m_saved[typeof(T).Name]?.Deserialize<T>() ?? new T();
             }
             return (T)settings;
-        }
-
-        private static T Load<T>() where T : class
-        {
-            if (!File.Exists(s_file))
-            {
-                return null;
-            }
-            using (var document = JsonDocument.Parse(File.ReadAllText(s_file)))
-            {
-                return document.RootElement.TryGetProperty(typeof(T).Name, out var saved) ? saved.Deserialize<T>() : null;
-            }
         }
 
         public void Save()
