@@ -36,7 +36,7 @@ namespace Modules.BaseModule.ViewModels
 
         public BaseModuleKeyboardHandler(BaseModuleViewModel baseModuleViewModel, KeyMapSetting moduleKeyMap, Func<Commands, bool> commandExecuter)
         {
-            var moduleId = global::Common.Interfaces.Enums.ModuleId.Aud;
+            var moduleId = baseModuleViewModel.Module.ModuleId;
             m_baseModuleViewModel = baseModuleViewModel;
 
             // add default keys for module

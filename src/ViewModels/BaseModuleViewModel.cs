@@ -273,9 +273,9 @@ namespace Modules.BaseModule.ViewModels
 				var distinctModuleId = moduleIds.Distinct();
 				return ModuleController.Sessions.Where(x => distinctModuleId.Contains(x.ModuleId)).ToList();
 			}
-			// Without a tests-to-show list only this module's own sessions are used, compared by
-			// module id directly rather than by the data-save id.
-			return ModuleController.Sessions.Where(x => x.ModuleId == m_module.ModuleId).ToList();
+			// Without a tests-to-show list only this module's own sessions are used, found by the
+			// data-save id as everywhere else.
+			return ModuleController.Sessions.Where(x => x.ModuleId == m_module.ModuleId.DataSaveIn()).ToList();
 		}
 
 		private void SaveAndExit()
@@ -528,13 +528,15 @@ namespace Modules.BaseModule.ViewModels
 					goto case NotifyCollectionChangedAction.Move;
 
 				case NotifyCollectionChangedAction.Reset:
-					// On Reset the old subscriptions are dropped before the list is rebuilt;
-					// without this, sessions still alive would raise the handler twice.
+					// On Reset the old subscriptions are dropped and the ear slots cleared before the
+					// list is rebuilt; without this, sessions still alive would raise the handler
+					// twice, and a slot whose session vanished would keep it.
 					foreach (ISession session in m_sessions)
+					{
 						session.PropertyChanged -= OnCurrentSessionPropertyChanged;
+						SetSession(session.Earside, null);
+					}
 					m_sessions = ModuleController.Sessions.Where(n => n.ModuleId == m_module.ModuleId.DataSaveIn()).ToList();
-					// Ear slots are only filled here, never cleared, so a slot whose session
-					// vanished in the reset keeps its previous value.
 					foreach (ISession session in m_sessions)
 					{
 						session.PropertyChanged += OnCurrentSessionPropertyChanged;
@@ -794,6 +796,8 @@ namespace Modules.BaseModule.ViewModels
 		}
 
 		public FilteredObservableCollection<ISetup> VisibleSetups => m_visibleSetups;
+
+		public Module Module => m_module;
 
 		public IModuleController ModuleController => m_moduleController;
 

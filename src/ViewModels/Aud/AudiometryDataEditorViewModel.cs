@@ -108,7 +108,7 @@ namespace Modules.BaseModule.ViewModels.Aud
             // Holding Shift skips the confirmation and deletes at once.
             if (!KeyboardHelper.IsShiftDown)
             {
-                var result = SuiteProps.QuestionMessageBox($"{Resources.DeleteCurve}: {curveData.Earside} {curveData.TransducerData?.Transducer.Type}\n\n{Resources.Continue_Question}");
+                var result = SuiteProps.QuestionMessageBox($"{Resources.DeleteCurve}: {curveData.Earside} {curveData.TransducerData?.Transducer?.Type}\n\n{Resources.Continue_Question}");
                 if (!result)
                 {
                     return;

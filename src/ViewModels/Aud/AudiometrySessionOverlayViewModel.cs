@@ -66,12 +66,15 @@ namespace Modules.BaseModule.ViewModels.Aud
             {
                 case NotifyCollectionChangedAction.Reset:
                     m_curves.Clear();
-                    // After a reset the curves are rebuilt grey, so an OverrideColor set earlier
-                    // is not reapplied; First throws if the pure tone data is gone.
-                    var historyCurvesData = (IEnumerable<AudiometryCurveData>)m_session.First(n => n.TestId == TestId.AudTonePureAuto);
-                    foreach (var datum in historyCurvesData)
+                    // After a reset the curves are rebuilt in the colour OverrideColor holds, grey
+                    // without one; a session left without pure tone data gives no curves.
+                    var historyCurvesData = (IEnumerable<AudiometryCurveData>)m_session.FirstOrDefault(n => n.TestId == TestId.AudTonePureAuto);
+                    if (historyCurvesData != null)
                     {
-                        m_curves.Add(new AudiogramLegendViewModel(new AudiogramCurveViewModel(datum, m_audSettings, null) { Color = Colors.Gray }));
+                        foreach (var datum in historyCurvesData)
+                        {
+                            m_curves.Add(new AudiogramLegendViewModel(new AudiogramCurveViewModel(datum, m_audSettings, null) { Color = m_overrideColor ?? Colors.Gray }));
+                        }
                     }
                     OnPropertyChanged(nameof(Curves));
                     break;

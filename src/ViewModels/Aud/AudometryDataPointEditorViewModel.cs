@@ -83,6 +83,9 @@ namespace Modules.BaseModule.ViewModels.Aud
                 case nameof(AudiometryDataPoint.MaskingLevel):
                     MaskingLevel = m_audiometryDataPoint.MaskingLevel;
                     break;
+                case nameof(AudiometryDataPoint.UnmaskedLevel):
+                    UnmaskedLevel = m_audiometryDataPoint.UnmaskedLevel;
+                    break;
             }
         }
 

@@ -61,7 +61,7 @@ namespace Modules.BaseModule.ViewModels.Aud
             // any other transducer stay in the data set but are not drawn. m_dataSet is still null
             // at this point, so the source is swapped in later by the DataSet setter.
             m_filteredAudiogramCurveData = new FilteredObservableCollection<AudiometryCurveData>(m_dataSet, curve =>
-                (curve.TransducerData?.Transducer.Type == TransducerType.Insert || curve.TransducerData?.Transducer.Type == TransducerType.Headphone)
+                (curve.TransducerData?.Transducer?.Type == TransducerType.Insert || curve.TransducerData?.Transducer?.Type == TransducerType.Headphone)
                 || curve.ThresholdType.IsMclUcl());
 
             m_audiogramCurveViewModels = new ConverterObservableCollection<AudiometryCurveData, AudiogramCurveViewModel>(m_filteredAudiogramCurveData,
@@ -266,10 +266,10 @@ namespace Modules.BaseModule.ViewModels.Aud
             switch (m_curveType)
             {
                 case CurveType.Ac:
-                    currentCurve = m_dataSet?.FirstOrDefault(n => n.Earside == earside && n.ThresholdType == ThresholdType.Air && n.TransducerData?.Transducer.Type == TransducerType.Insert);
+                    currentCurve = m_dataSet?.FirstOrDefault(n => n.Earside == earside && n.ThresholdType == ThresholdType.Air && n.TransducerData?.Transducer?.Type == TransducerType.Insert);
                     break;
                 case CurveType.Bc:
-                    currentCurve = m_dataSet?.FirstOrDefault(n => n.Earside == earside && n.ThresholdType == ThresholdType.Air && n.TransducerData?.Transducer.Type == TransducerType.Headphone);
+                    currentCurve = m_dataSet?.FirstOrDefault(n => n.Earside == earside && n.ThresholdType == ThresholdType.Air && n.TransducerData?.Transducer?.Type == TransducerType.Headphone);
                     transducerType = TransducerType.Headphone;
                     break;
                 case CurveType.Mcl:
@@ -472,11 +472,11 @@ namespace Modules.BaseModule.ViewModels.Aud
 
             base.Activate(loadDefaults);
 
-            // The Ac transducer comes from the first existing air curve that is not on headphones,
-            // ordered by transducer type; with no such curve it falls back to the insert
+            // The Ac transducer comes from the first existing air curve on an insert transducer,
+            // the only kind the Ac lookup finds; with no such curve it falls back to the insert
             // transducer. This runs before UpdateDataSet, so it reads the data set that was loaded
             // earlier.
-            m_acTransducer = m_dataSet?.Where(n => n.ThresholdType == ThresholdType.Air && n.TransducerData?.Transducer.Type != TransducerType.Headphone).OrderBy(n => n.TransducerData?.Transducer.Type).FirstOrDefault()?.TransducerData?.Transducer ?? m_transducerManager.GetTransducer(TransducerType.Insert);
+            m_acTransducer = m_dataSet?.Where(n => n.ThresholdType == ThresholdType.Air && n.TransducerData?.Transducer?.Type == TransducerType.Insert).OrderBy(n => n.TransducerData?.Transducer?.Type).FirstOrDefault()?.TransducerData?.Transducer ?? m_transducerManager.GetTransducer(TransducerType.Insert);
             UpdateDataSet(null);
             m_filteredAudiogramCurveData.Update();
 
