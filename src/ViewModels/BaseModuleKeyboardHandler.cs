@@ -111,7 +111,7 @@ namespace Modules.BaseModule.ViewModels
         /// Returns null when no override applies, so the caller keeps going. A non-null override
         /// result is returned as is. Otherwise, when Stop is set, it returns false to end handling.
         /// </summary>
-        private bool? CommandOverriden(Commands command)
+        private bool? CommandOverridden(Commands command)
         {
             if (m_keyboardOverrider.OverrideCommand != null)
             {
@@ -162,7 +162,7 @@ namespace Modules.BaseModule.ViewModels
             m_downMap?.TryGetValue(keyCombination, out commandFromKey);
 
             // Overrides
-            var result2 = CommandOverriden(commandFromKey);
+            var result2 = CommandOverridden(commandFromKey);
             // Any non-null override result ends handling, including false.
             if (result2 is bool r)
             {
@@ -278,7 +278,7 @@ namespace Modules.BaseModule.ViewModels
             m_downMap?.TryGetValue(keyCombination, out commandFromKey);
 
             // Overrides
-            var result2 = CommandOverriden(commandFromKey);
+            var result2 = CommandOverridden(commandFromKey);
             if (result2 is bool r)
             {
                 return r;

@@ -286,7 +286,7 @@ namespace Modules.BaseModule.ViewModels
 				ModuleController.Close();
 		}
 
-		private void OnSelectedTestPropertChanged(object sender, PropertyChangedEventArgs e)
+		private void OnSelectedTestPropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
 			if (e.PropertyName == nameof(CanClearData))
 				OnPropertyChanged(nameof(CanClearData));
@@ -556,9 +556,9 @@ namespace Modules.BaseModule.ViewModels
 			}
 		}
 
-		private void OnCurrentSessionPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+		private void OnCurrentSessionPropertyChanged(object sender, PropertyChangedEventArgs args)
 		{
-			if (agrs.PropertyName == nameof(IObservableData.HasNewData))
+			if (args.PropertyName == nameof(IObservableData.HasNewData))
 			{
 				SaveCommand?.Update();
 				SaveToFileCommand?.Update();
@@ -575,9 +575,9 @@ namespace Modules.BaseModule.ViewModels
 			}
 		}
 
-		private void OnEarsideControllerPropertyChanged(object sender, PropertyChangedEventArgs agrs)
+		private void OnEarsideControllerPropertyChanged(object sender, PropertyChangedEventArgs args)
 		{
-			if (agrs.PropertyName == nameof(Earside))
+			if (args.PropertyName == nameof(Earside))
 			{
 				OnPropertyChanged(nameof(Earside));
 				UpdateLed();
@@ -624,7 +624,7 @@ namespace Modules.BaseModule.ViewModels
 				SeldavexServiceProvider.Resolve<IBusyCursorService>().StartBusy();
 				if (m_selectedTest != null)
 				{
-					m_selectedTest.PropertyChanged -= OnSelectedTestPropertChanged;
+					m_selectedTest.PropertyChanged -= OnSelectedTestPropertyChanged;
 					// The old test is deactivated and its actions withdrawn before the new test is
 					// stored, so actions of two tests never sit in the list together.
 					m_selectedTest.Deactivate(true);
@@ -645,7 +645,7 @@ namespace Modules.BaseModule.ViewModels
 					CurrentView = m_selectedTest.View;
 					foreach (IAction action in m_selectedTest.Actions)
 						m_extraActions.Add(action);
-					m_selectedTest.PropertyChanged += OnSelectedTestPropertChanged;
+					m_selectedTest.PropertyChanged += OnSelectedTestPropertyChanged;
 				}
 				OnPropertyChanged("SelectedTest");
 				OnPropertyChanged(nameof(CanClearData));

@@ -60,9 +60,9 @@ namespace Modules.BaseModule.ViewModels.Aud
             m_session.CollectionChanged += OnSessionCollectionChanged;
         }
 
-        private void OnSessionCollectionChanged(object sender, NotifyCollectionChangedEventArgs agrs)
+        private void OnSessionCollectionChanged(object sender, NotifyCollectionChangedEventArgs args)
         {
-            switch (agrs.Action)
+            switch (args.Action)
             {
                 case NotifyCollectionChangedAction.Reset:
                     m_curves.Clear();

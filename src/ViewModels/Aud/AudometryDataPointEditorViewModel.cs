@@ -24,9 +24,9 @@ namespace Modules.BaseModule.ViewModels.Aud
         private AudiometryDataPoint m_audiometryDataPoint;
         private readonly List<AudStatus> m_statuses = new List<AudStatus> { AudStatus.SampleBeingTested, AudStatus.ResponseSelected, AudStatus.NoResponseTimeout, AudStatus.Forced };
 
-        public AudometryDataPointEditorViewModel(int freqency, AudiometryCurveData audiometryCurveData)
+        public AudometryDataPointEditorViewModel(int frequency, AudiometryCurveData audiometryCurveData)
         {
-            m_frequency = freqency;
+            m_frequency = frequency;
             m_audiometryCurveData = audiometryCurveData;
             m_audiometryCurveData.CollectionChanged += OnAudiometryCurveDataCollectionChanged;
             AudiometryDataPoint = m_audiometryCurveData.FirstOrDefault(n => n.Frequency == m_frequency);

@@ -392,10 +392,10 @@ namespace Modules.BaseModule.ViewModels.Aud
 
         public void DeletePoint(Point point, Earside earside, bool needControlToBeDown = false)
         {
-            int deleteFrequncy = RoundFrequency(point.X);
+            int deleteFrequency = RoundFrequency(point.X);
             int deleteLevel = RoundLevel(point.Y);
             AudiometryCurveData currentCurveData = GetCurrentAudiometryCurve(earside == Earside.Both ? Earside : earside);
-            AudiometryDataPoint dataPointToDelete = currentCurveData?.FirstOrDefault(n => n.Frequency == deleteFrequncy && n.Level == deleteLevel);
+            AudiometryDataPoint dataPointToDelete = currentCurveData?.FirstOrDefault(n => n.Frequency == deleteFrequency && n.Level == deleteLevel);
 
             if (dataPointToDelete != null)
             {
