@@ -61,7 +61,7 @@ namespace Modules.BaseModule.ViewModels.Aud
             m_transducerManager = SeldavexServiceProvider.Resolve<IAudCore>().TransducerManager;
             m_selectedTransducer = m_transducerManager.Transducers.FirstOrDefault();
 
-            AddCurveCommand = new ManualCommand(AddCurve, OnCanExecute);
+            AddCurveCommand = new ManualCommand(AddCurve, CanAddCurve);
             DeleteCurveCommand = new GenericManualCommand<AudiometryCurveData>(DeleteCurve);
             CopyToOppositeEarCommand = new GenericManualCommand<AudiometryCurveData>(CopyCurve);
             Title = Resources.DataEditor;
@@ -89,16 +89,16 @@ namespace Modules.BaseModule.ViewModels.Aud
                     m_audiometryDataSet.Remove(existingData);
                     // The copy is a clone, so later edits to either ear's curve stay separate.
                     // Only the ear side is flipped, and all other values are kept.
-                    var newDataSet = (AudiometryCurveData)curveData.Clone();
-                    newDataSet.Earside = newDataSet.Earside.Opposite();
-                    m_audiometryDataSet.Add(newDataSet);
+                    var newCurveData = (AudiometryCurveData)curveData.Clone();
+                    newCurveData.Earside = newCurveData.Earside.Opposite();
+                    m_audiometryDataSet.Add(newCurveData);
                 }
             }
             else
             {
-                var newDataSet = (AudiometryCurveData)curveData.Clone();
-                newDataSet.Earside = newDataSet.Earside.Opposite();
-                m_audiometryDataSet.Add(newDataSet);
+                var newCurveData = (AudiometryCurveData)curveData.Clone();
+                newCurveData.Earside = newCurveData.Earside.Opposite();
+                m_audiometryDataSet.Add(newCurveData);
             }
             AddCurveCommand.Update();
         }
@@ -118,7 +118,7 @@ namespace Modules.BaseModule.ViewModels.Aud
             AddCurveCommand.Update();
         }
 
-        private bool OnCanExecute()
+        private bool CanAddCurve()
         {
             // Only air-conduction curves are told apart by transducer, so Air allows one curve per
             // ear and transducer. Bone and Discomfort allow one curve per ear whatever the

@@ -122,7 +122,7 @@ namespace Modules.BaseModule.ViewModels.Aud
                 // until UpdateSessions.
                 return;
             }
-            var c = 0;
+            var colorIndex = 0;
             // First throws if no module session has the Aud module id.
             ISession currentAudSession = m_moduleController.Sessions.First(s => s.ModuleId == ModuleId.Aud);
             // Only Aud sessions other than the current one that hold a non-empty pure tone auto
@@ -134,26 +134,26 @@ namespace Modules.BaseModule.ViewModels.Aud
             {
                 var viewModel = new AudiometrySessionOverlayViewModel(session, m_audSettings, CopyToCurrent)
                 {
-                    OverrideColor = m_overlayColors[c]
+                    OverrideColor = m_overlayColors[colorIndex]
                 };
                 // Curves reach the shared collection only through this handler when IsVisible
                 // changes, so a new overlay adds nothing until shown or previewed.
                 viewModel.PropertyChanged += OnOverlayAudiometrySessionViewModelPropertyChanged;
                 m_overlaySessionViewModels.Add(viewModel);
-                c = (c + 1) % m_overlayColors.Count;
+                colorIndex = (colorIndex + 1) % m_overlayColors.Count;
             }
         }
 
         private void OnOverlayAudiometrySessionViewModelPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-            if (sender is AudiometrySessionOverlayViewModel curveViewModel)
+            if (sender is AudiometrySessionOverlayViewModel sessionViewModel)
             {
                 switch (args.PropertyName)
                 {
-                    case nameof(curveViewModel.IsVisible):
-                        if (curveViewModel.IsVisible)
+                    case nameof(sessionViewModel.IsVisible):
+                        if (sessionViewModel.IsVisible)
                         {
-                            foreach (var legendViewModel in curveViewModel.Curves)
+                            foreach (var legendViewModel in sessionViewModel.Curves)
                             {
                                 // Each visible curve is added once per change of IsVisible to
                                 // true; SetProperty only raises on a real change, so it is not
@@ -163,17 +163,17 @@ namespace Modules.BaseModule.ViewModels.Aud
                         }
                         else
                         {
-                            foreach (var legendViewModel in curveViewModel.Curves)
+                            foreach (var legendViewModel in sessionViewModel.Curves)
                             {
                                 m_overlayAudiogramCurveViewModels.Remove(legendViewModel.AudiogramCurveViewModel);
                             }
                         }
                         break;
-                    case nameof(curveViewModel.IsHighlighted):
-                        foreach (var legendViewModel in curveViewModel.Curves)
+                    case nameof(sessionViewModel.IsHighlighted):
+                        foreach (var legendViewModel in sessionViewModel.Curves)
                         {
                             // Highlight is pushed to every curve of the session at once.
-                            legendViewModel.CurveViewModel.IsHighlighted = curveViewModel.IsHighlighted;
+                            legendViewModel.CurveViewModel.IsHighlighted = sessionViewModel.IsHighlighted;
                         }
                         break;
                 }

@@ -118,7 +118,7 @@ namespace Modules.BaseModule.ViewModels.Aud
         public void StorePoint(Point point, Earside earside, bool needControlToBeDown = false)
         {
             int frequency = RoundFrequency(point.X);
-            int algLevel = RoundLevel(point.Y);
+            int level = RoundLevel(point.Y);
             // With create left at true, this adds an empty curve to the data set the first time a
             // point is stored for that ear and curve type.
             AudiometryCurveData currentCurve = GetCurrentAudiometryCurve(earside == Earside.Both ? Earside : earside);
@@ -133,7 +133,7 @@ namespace Modules.BaseModule.ViewModels.Aud
                 dataPointToChange = new AudiometryDataPoint
                 {
                     Frequency = frequency,
-                    Level = algLevel,
+                    Level = level,
                     Status = AudStatus.Valid
                 };
 
@@ -141,7 +141,7 @@ namespace Modules.BaseModule.ViewModels.Aud
                 return;
             }
 
-            dataPointToChange.Level = algLevel;
+            dataPointToChange.Level = level;
             dataPointToChange.Status = AudStatus.Valid;
         }
         /// <summary>
@@ -358,14 +358,14 @@ namespace Modules.BaseModule.ViewModels.Aud
             int outFreq = 0;
             double diff = double.MaxValue;
 
-            foreach (int algFreq in m_frequencies)
+            foreach (int frequency in m_frequencies)
             {
-                double dblTemp = Math.Abs(Math.Log(i) - Math.Log(algFreq));
+                double distance = Math.Abs(Math.Log(i) - Math.Log(frequency));
 
-                if (dblTemp < diff)
+                if (distance < diff)
                 {
-                    diff = dblTemp;
-                    outFreq = algFreq;
+                    diff = distance;
+                    outFreq = frequency;
                 }
             }
 
@@ -378,7 +378,7 @@ namespace Modules.BaseModule.ViewModels.Aud
         public bool CanDeletePoint(Point point, Earside earside)
         {
             int frequency = RoundFrequency(point.X);
-            int algLevel = RoundLevel(point.Y);
+            int level = RoundLevel(point.Y);
             AudiometryCurveData currentCurve = GetCurrentAudiometryCurve(earside == Earside.Both ? Earside : earside, false);
             if (currentCurve == null || currentCurve.IsReadOnly)
             {
@@ -386,8 +386,8 @@ namespace Modules.BaseModule.ViewModels.Aud
             }
             // A delete only matches a point at both the snapped frequency and the snapped level,
             // so a click has to land on the drawn point's 5 dB step.
-            AudiometryDataPoint dataPointToChange = currentCurve.FirstOrDefault(n => n.Frequency == frequency && n.Level == algLevel);
-            return dataPointToChange != null;
+            AudiometryDataPoint matchingPoint = currentCurve.FirstOrDefault(n => n.Frequency == frequency && n.Level == level);
+            return matchingPoint != null;
         }
 
         public void DeletePoint(Point point, Earside earside, bool needControlToBeDown = false)
