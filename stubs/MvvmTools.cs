@@ -330,10 +330,3 @@ namespace Seldavex.MvvmTools.Services
         public static T Resolve<T>() => s_services.TryGetValue(typeof(T), out var service) ? (T)service : default;
     }
 }
-
-namespace Seldavex.MvvmTools.Services.Interfaces
-{
-    public interface IDialogHelper
-    {
-    }
-}

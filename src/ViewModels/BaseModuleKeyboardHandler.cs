@@ -161,10 +161,8 @@ namespace Modules.BaseModule.ViewModels
             // it.
             m_downMap?.TryGetValue(keyCombination, out commandFromKey);
 
-            // Overrides
-            var result2 = CommandOverridden(commandFromKey);
-            // Any non-null override result ends handling, including false.
-            if (result2 is bool r)
+            // Overrides: any non-null override result ends handling, including false.
+            if (CommandOverridden(commandFromKey) is bool r)
             {
                 return r;
             }
@@ -278,8 +276,7 @@ namespace Modules.BaseModule.ViewModels
             m_downMap?.TryGetValue(keyCombination, out commandFromKey);
 
             // Overrides
-            var result2 = CommandOverridden(commandFromKey);
-            if (result2 is bool r)
+            if (CommandOverridden(commandFromKey) is bool r)
             {
                 return r;
             }

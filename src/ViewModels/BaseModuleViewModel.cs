@@ -18,7 +18,6 @@ namespace Modules.BaseModule.ViewModels
 	using Seldavex.MvvmTools.Helpers.Implementations;
 	using Seldavex.MvvmTools.Helpers.Interfaces;
 	using Seldavex.MvvmTools.Services;
-	using Seldavex.MvvmTools.Services.Interfaces;
 	using Modules.BaseModule.ViewModels.Common;
 	using Modules.BaseModule.ViewModels.Setup;
 	using Modules.BaseModule.Views;
@@ -265,12 +264,7 @@ namespace Modules.BaseModule.ViewModels
 			// once thanks to Distinct.
 			if (ShownTestSettings?.TestsToShow != null)
 			{
-				var moduleIds = new List<ModuleId>();
-				ShownTestSettings.TestsToShow.ToList().ForEach(x =>
-				{
-					moduleIds.Add(x.ToModuleId());
-				});
-				var distinctModuleId = moduleIds.Distinct();
+				var distinctModuleId = ShownTestSettings.TestsToShow.Select(x => x.ToModuleId()).Distinct();
 				return ModuleController.Sessions.Where(x => distinctModuleId.Contains(x.ModuleId)).ToList();
 			}
 			// Without a tests-to-show list only this module's own sessions are used, found by the

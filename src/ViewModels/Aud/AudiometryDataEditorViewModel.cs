@@ -14,7 +14,6 @@ using Seldavex.MvvmTools.Collections.Interfaces;
 using Seldavex.MvvmTools.Commands;
 using Seldavex.MvvmTools.Helpers.Implementations;
 using Seldavex.MvvmTools.Services;
-using Seldavex.MvvmTools.Services.Interfaces;
 using Modules.BaseModule.Views.Aud;
 
 namespace Modules.BaseModule.ViewModels.Aud
@@ -79,7 +78,6 @@ namespace Modules.BaseModule.ViewModels.Aud
             var existingData = m_audiometryDataSet.FirstOrDefault(n => n.Earside == curveData.Earside.Opposite() && n.ThresholdType == curveData.ThresholdType && n.TransducerData?.Transducer == curveData.TransducerData?.Transducer);
             if (existingData != null)
             {
-                var dialogService = SeldavexServiceProvider.Resolve<IDialogHelper>();
                 var result = SuiteProps.QuestionMessageBox(Resources.DataAlreadyExists);
 
                 // The existing curve is replaced only after confirmation, so the opposite ear

@@ -476,7 +476,7 @@ namespace Modules.BaseModule.ViewModels.Aud
             // the only kind the Ac lookup finds; with no such curve it falls back to the insert
             // transducer. This runs before UpdateDataSet, so it reads the data set that was loaded
             // earlier.
-            m_acTransducer = m_dataSet?.Where(n => n.ThresholdType == ThresholdType.Air && n.TransducerData?.Transducer?.Type == TransducerType.Insert).FirstOrDefault()?.TransducerData?.Transducer ?? m_transducerManager.GetTransducer(TransducerType.Insert);
+            m_acTransducer = m_dataSet?.FirstOrDefault(n => n.ThresholdType == ThresholdType.Air && n.TransducerData?.Transducer?.Type == TransducerType.Insert)?.TransducerData?.Transducer ?? m_transducerManager.GetTransducer(TransducerType.Insert);
             UpdateDataSet(null);
             m_filteredAudiogramCurveData.Update();
 
