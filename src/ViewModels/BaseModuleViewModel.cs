@@ -53,13 +53,13 @@ namespace Modules.BaseModule.ViewModels
 		/// </summary>
 		private readonly ISession[] m_session = new ISession[3];
 
-		private readonly Seldavex.MvvmTools.Collections.Interfaces.IObservableCollection<IAction> m_commonActions =
+		private readonly IObservableCollection<IAction> m_commonActions =
 			new ObservableCollection<IAction>();
 
-		protected readonly Seldavex.MvvmTools.Collections.Interfaces.IObservableCollection<IAction> m_actions =
+		protected readonly IObservableCollection<IAction> m_actions =
 			new ObservableCollection<IAction>();
 
-		protected readonly Seldavex.MvvmTools.Collections.Interfaces.IObservableCollection<IAction> m_extraActions =
+		protected readonly IObservableCollection<IAction> m_extraActions =
 			new ObservableCollection<IAction>();
 
 		private bool m_isActive;
@@ -229,7 +229,7 @@ namespace Modules.BaseModule.ViewModels
 				}
 				// Raised even after a cancelled dialog, so the binding re-reads the state in every
 				// case.
-				OnPropertyChanged("CanClearData");
+				OnPropertyChanged(nameof(CanClearData));
 			}
 		}
 
@@ -641,7 +641,7 @@ namespace Modules.BaseModule.ViewModels
 						m_extraActions.Add(action);
 					m_selectedTest.PropertyChanged += OnSelectedTestPropertyChanged;
 				}
-				OnPropertyChanged("SelectedTest");
+				OnPropertyChanged(nameof(SelectedTest));
 				OnPropertyChanged(nameof(CanClearData));
 				OnTestSelected(oldTest, m_selectedTest);
 			}
@@ -679,7 +679,7 @@ namespace Modules.BaseModule.ViewModels
 		/// Opens the setup showing the first tab that holds the given settings and returns false
 		/// when no tab holds them.
 		/// </summary>
-		public bool ShowSetup(global::Common.Interfaces.Setup.ISettings settings)
+		public bool ShowSetup(ISettings settings)
 		{
 			SuiteProps.StartWaitCursor();
 			CreateSetups();
@@ -809,7 +809,7 @@ namespace Modules.BaseModule.ViewModels
 			private set { if (SetProperty(value, ref m_accessManager)) OnPropertyChanged(nameof(CanEditAccessLevels)); }
 		}
 
-		public Seldavex.MvvmTools.Collections.Interfaces.IObservableCollection<IAction> CommonActions => m_commonActions;
+		public IObservableCollection<IAction> CommonActions => m_commonActions;
 
 		public bool IsActive => m_isActive;
 

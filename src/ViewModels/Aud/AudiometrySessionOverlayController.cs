@@ -96,7 +96,7 @@ namespace Modules.BaseModule.ViewModels.Aud
             // load would return at once.
             m_overlaySessionViewModels = null;
             LoadOverlaySessions();
-            OnPropertyChanged("OverlaySesssionViewModels");
+            OnPropertyChanged(nameof(OverlaySesssionViewModels));
         }
 
         /// <summary>

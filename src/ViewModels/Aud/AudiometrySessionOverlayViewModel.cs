@@ -165,7 +165,7 @@ namespace Modules.BaseModule.ViewModels.Aud
                 {
                     curve.CurveViewModel.Color = m_overrideColor;
                 }
-                OnPropertyChanged("OverrideColor");
+                OnPropertyChanged(nameof(OverrideColor));
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
@@ -148,19 +149,19 @@ namespace Modules.BaseModule.ViewModels.Aud
         /// Watches the data sets inside the Aud session, so adding, replacing or removing the
         /// simple test data set switches this view to the current one.
         /// </summary>
-        private void OnAudSessionsDataSetsChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs args)
+        private void OnAudSessionsDataSetsChanged(object sender, NotifyCollectionChangedEventArgs args)
         {
             switch (args.Action)
             {
-                case System.Collections.Specialized.NotifyCollectionChangedAction.Add:
+                case NotifyCollectionChangedAction.Add:
                     if (args.NewItems?.Cast<IDataSet>().FirstOrDefault(x => x.TestId == TestId.Simple) is AudiometryDataSet audiometryDataSet)
                     {
                         DataSet = audiometryDataSet;
                     }
 
                     break;
-                case System.Collections.Specialized.NotifyCollectionChangedAction.Remove:
-                case System.Collections.Specialized.NotifyCollectionChangedAction.Replace:
+                case NotifyCollectionChangedAction.Remove:
+                case NotifyCollectionChangedAction.Replace:
                 {
                     if ((args.OldItems?.Cast<IDataSet>().FirstOrDefault(x => x.TestId == TestId.Simple)) is AudiometryDataSet)
                     {
@@ -169,7 +170,7 @@ namespace Modules.BaseModule.ViewModels.Aud
 
                     break;
                 }
-                case System.Collections.Specialized.NotifyCollectionChangedAction.Reset:
+                case NotifyCollectionChangedAction.Reset:
                     UpdateDataSet();
                     break;
             }
@@ -178,27 +179,27 @@ namespace Modules.BaseModule.ViewModels.Aud
         /// Watches the list of sessions; only newly added or replaced Aud sessions cause a reload,
         /// and removals leave the current data set in place.
         /// </summary>
-        private void OnCurrentSessionsCollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        private void OnCurrentSessionsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             switch (e.Action)
             {
-                case System.Collections.Specialized.NotifyCollectionChangedAction.Add:
+                case NotifyCollectionChangedAction.Add:
                     foreach (var session in e.NewItems.Cast<ISession>().Where(newItem => newItem.ModuleId == ModuleId.Aud))
                     {
                         UpdateDataSet(session);
                     }
 
                     break;
-                case System.Collections.Specialized.NotifyCollectionChangedAction.Replace:
+                case NotifyCollectionChangedAction.Replace:
                     foreach (var session in e.NewItems.Cast<ISession>().Where(newItem => newItem.ModuleId == ModuleId.Aud))
                     {
                         UpdateDataSet(session);
                     }
 
                     break;
-                case System.Collections.Specialized.NotifyCollectionChangedAction.Remove:
-                case System.Collections.Specialized.NotifyCollectionChangedAction.Move:
-                case System.Collections.Specialized.NotifyCollectionChangedAction.Reset:
+                case NotifyCollectionChangedAction.Remove:
+                case NotifyCollectionChangedAction.Move:
+                case NotifyCollectionChangedAction.Reset:
                     return;
             }
         }
