@@ -189,7 +189,7 @@ namespace Modules.BaseModule.ViewModels.Aud
             var newDataSet = (AudiometryDataSet)session.First(n => n.TestId == TestId.AudTonePureAuto);
             // The question only appears when at least one curve would be replaced; answering no
             // cancels the whole copy, including curves that have no match.
-            if (newDataSet.Any(d1 => m_dataSet.Any(d2 => CurveComparer(d1, d2))) 
+            if (newDataSet.Any(d1 => m_dataSet.Any(d2 => IsSameCurve(d1, d2))) 
                 && !SuiteProps.QuestionMessageBox(Resources.DataAlreadyExists, null, MessageBoxButton.YesNo))
             {
                 return;
@@ -197,7 +197,7 @@ namespace Modules.BaseModule.ViewModels.Aud
 
             foreach (var newData in newDataSet)
             {
-                var oldData = m_dataSet.FirstOrDefault(d => CurveComparer(d, newData));
+                var oldData = m_dataSet.FirstOrDefault(d => IsSameCurve(d, newData));
                 if (oldData != null)
                 {
                     m_dataSet.Remove(oldData);
@@ -212,7 +212,7 @@ namespace Modules.BaseModule.ViewModels.Aud
         /// Two curves count as the same when ear, threshold type and transducer type agree; a
         /// missing transducer on both sides compares equal.
         /// </summary>
-        internal static bool CurveComparer(AudiometryCurveData d1, AudiometryCurveData d2)
+        internal static bool IsSameCurve(AudiometryCurveData d1, AudiometryCurveData d2)
         {
             return d1.Earside == d2.Earside && d1.ThresholdType == d2.ThresholdType && d1.TransducerData?.Transducer?.Type == d2.TransducerData?.Transducer?.Type;
         }
